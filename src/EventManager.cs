@@ -368,6 +368,7 @@ public class EventManager : MonoBehaviour
                 theParticleData.kineticEnergyAboveThreshold = kineticEnergy > kineticEnergyThreshold;
 
                 charge = chargeByIndex[particleTypeIndex];
+                isOpticalPhoton = isOpticalPhotonByIndex[particleTypeIndex];
 
                 // Size is 0.06 for optical photons and for kinetic energies of 2.5 and above.
                 // Below that it is (0.12 / π)·atan(5·KE), which gives 0.012 at KE 0.065, where the
@@ -845,10 +846,10 @@ public class EventManager : MonoBehaviour
             mutableString.Append(' ', mutableStringCapacity - count);
 
         // The lookup key is the builder's own internal string, read through reflection instead of
-        // ToString. It only equals a dictionary key when it holds all 20 characters, which is why
-        // the name is padded with spaces above. For example, "CDC" must become "CDC" followed by
-        // 17 spaces to match the key made in Awake.
-        string stringIndex = _sb_str_info.GetValue(mutableString) as string;
+        // ToString where the runtime has one, else ToString. It only equals a dictionary key when
+        // it holds all 20 characters, which is why the name is padded with spaces above. For
+        // example, "CDC" must become "CDC" followed by 17 spaces to match the key made in Awake.
+        string stringIndex = _sb_str_info != null ? _sb_str_info.GetValue(mutableString) as string : mutableString.ToString();
 
         return dict.ContainsKey(stringIndex) ? dict[stringIndex] : -1;
     }
@@ -1221,7 +1222,7 @@ public class EventManager : MonoBehaviour
     ParticleConstantsManager particleConstantsManager;
     /// <summary>
     /// Depends on StringBuilder keeping its text in a private instance field named "_str", as on
-    /// Mono. If the runtime has no such field, GetField returns null.
+    /// Mono. If the runtime has no such field, GetField returns null and GetStringIndex uses ToString.
     /// </summary>
     static FieldInfo _sb_str_info = typeof(StringBuilder).GetField("_str", BindingFlags.NonPublic | BindingFlags.Instance);
 

@@ -1,0 +1,5 @@
+public enum EventLoadingMethod
+{
+    Remote,
+    UseInternalEvents
+}

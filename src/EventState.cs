@@ -1,0 +1,7 @@
+public enum EventState
+{
+    Reading,
+    Parsing,
+    Parsed,
+    Animating
+}
