@@ -846,9 +846,9 @@ public class EventManager : MonoBehaviour
             mutableString.Append(' ', mutableStringCapacity - count);
 
         // The lookup key is the builder's own internal string, read through reflection instead of
-        // ToString where the runtime has one, else ToString. It only equals a dictionary key when
-        // it holds all 20 characters, which is why the name is padded with spaces above. For
-        // example, "CDC" must become "CDC" followed by 17 spaces to match the key made in Awake.
+        // ToString. It only equals a dictionary key when it holds all 20 characters, which is why
+        // the name is padded with spaces above. For example, "CDC" must become "CDC" followed by
+        // 17 spaces to match the key made in Awake. A runtime without that field gets ToString.
         string stringIndex = _sb_str_info != null ? _sb_str_info.GetValue(mutableString) as string : mutableString.ToString();
 
         return dict.ContainsKey(stringIndex) ? dict[stringIndex] : -1;
