@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: asynchronous operations, asset bundles (here a folder of files:
-// a text file is a TextAsset, an image a Sprite, each named by its file name without extension),
+// a text file is a TextAsset, a PNG image a Sprite, each named by its file name without extension),
 // text assets, sprites and textures, whose images are decoded with StbImageSharp.
 using System;
 using System.Collections.Generic;
@@ -57,7 +57,6 @@ namespace UnityEngine
 
     public class AssetBundle : Object
     {
-        static readonly string[] imageExtensions = { ".png", ".jpg", ".jpeg" };
         readonly SortedDictionary<string, Object> assets = new SortedDictionary<string, Object>(StringComparer.Ordinal);
 
         AssetBundle(string path)
@@ -67,7 +66,7 @@ namespace UnityEngine
                 string assetName = Path.GetFileNameWithoutExtension(file);
                 byte[] bytes = File.ReadAllBytes(file);
                 Object asset;
-                if (imageExtensions.Contains(Path.GetExtension(file).ToLowerInvariant()))
+                if (Path.GetExtension(file).ToLowerInvariant() == ".png")
                 {
                     Texture2D texture = new Texture2D(2, 2, TextureFormat.RGBA32, false);
                     if (!texture.LoadImage(bytes))
