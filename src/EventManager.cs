@@ -131,6 +131,7 @@ public class EventManager : MonoBehaviour
     {
         readCoroutineActive = true;
         eventState = EventState.Reading;
+        eventContentsLength = 0;
 
         if (eventLoadingMethod == EventLoadingMethod.Remote)
         {

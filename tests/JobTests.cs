@@ -104,9 +104,15 @@ public class JobTests
 
             eventManager.LoadEvent(1);
             display.RunUntilLoaded();
+            Assert.Equal(3, eventManager.nParticlesInUse);
+
+            eventManager.PreloadNextEvent();
+            display.RunUntil(() => eventManager.currentEventIndex == 0);
+            eventManager.LoadEvent(1);
+            display.RunUntilLoaded();
             server.Stop();
             Assert.Equal(3, eventManager.nParticlesInUse);
-            Assert.Equal(new[] { "/events.lis", "/title.png", "/remote.csv", "/zipped.csv", "/zipped.csv.gz" }, requested);
+            Assert.Equal(new[] { "/events.lis", "/title.png", "/remote.csv", "/zipped.csv", "/zipped.csv.gz", "/remote.csv", "/zipped.csv", "/zipped.csv.gz" }, requested);
         }
     }
 
