@@ -31,12 +31,12 @@ public class EventManager : MonoBehaviour
 
         // Capacity and maximum capacity are both 20, so appending past 20 characters throws. Every
         // reader of this buffer clamps its span to mutableStringCapacity first.
-        mutableString = new StringBuilder(20, 20);
-        mutableString.Append(' ', 20);
+        mutableString = new StringBuilder(mutableStringCapacity, mutableStringCapacity);
+        mutableString.Append(' ', mutableStringCapacity);
 
         // The format is "{0,-20}", which left-aligns each name and pads it with spaces to 20
         // characters, so these keys match the padded strings built in GetStringIndex.
-        string volumeNameFormat = string.Format("{{0,-{0}}}", 20);
+        string volumeNameFormat = string.Format("{{0,-{0}}}", mutableStringCapacity);
         volumeByIndex.Add("TOP.moduleSensitive");
         indexByVolume.Add(string.Format(volumeNameFormat, "TOP.moduleSensitive"), indexByVolume.Count);
         volumeByIndex.Add("moduleWindow");
@@ -279,7 +279,7 @@ public class EventManager : MonoBehaviour
 
             // A step number of 1 starts a new particle, so each particle's rows must be contiguous
             // and begin with step 1.
-            int stepNumber = GetInt(columnIndex[5] + 1, columnIndex[6]);
+            int stepNumber = GetInt(columnIndex[STEP_NUMBER] + 1, columnIndex[STATUS]);
 
             if (stepNumber == 1)
             {
@@ -301,9 +301,9 @@ public class EventManager : MonoBehaviour
                 // must be reset here.
                 theParticleData.trailIndex = -1;
 
-                int trackID = GetInt(columnIndex[0] + 1, columnIndex[1]);
+                int trackID = GetInt(columnIndex[TRACKID] + 1, columnIndex[PARENT_TRACKID]);
                 theParticleData.trackID = trackID;
-                theParticleData.parentTrackID = GetInt(columnIndex[1] + 1, columnIndex[2]);
+                theParticleData.parentTrackID = GetInt(columnIndex[PARENT_TRACKID] + 1, columnIndex[PARTICLETYPE]);
 
                 // load intial measurement
                 m = GetNextMeasurementIndex();
@@ -321,7 +321,7 @@ public class EventManager : MonoBehaviour
                 theMeasurement.momentum.z = GetFloat(columnIndex[PREPOINT_MOMENTUM_Z] + 1, columnIndex[PREPOINT_ENERGY]);
                 theMeasurement.scaledDirection = 0.0f;
 
-                int particleTypeIndex = GetParticleTypeIndex(columnIndex[2] + 1, columnIndex[3]);
+                int particleTypeIndex = GetParticleTypeIndex(columnIndex[PARTICLETYPE] + 1, columnIndex[MASS]);
 
                 theParticleData.particleTypeIndex = particleTypeIndex;
 
@@ -344,8 +344,8 @@ public class EventManager : MonoBehaviour
                     // gave it its index, so these lists stay aligned with typeByIndex. The name
                     // match is exact and case-sensitive.
                     isOpticalPhotonByIndex.Add(particleNameLowerCase.Equals("opticalphoton", StringComparison.Ordinal));
-                    massByIndex.Add(GetFloat(columnIndex[3] + 1, columnIndex[4]));
-                    chargeByIndex.Add(GetFloat(columnIndex[4] + 1, columnIndex[5]));
+                    massByIndex.Add(GetFloat(columnIndex[MASS] + 1, columnIndex[CHARGE]));
+                    chargeByIndex.Add(GetFloat(columnIndex[CHARGE] + 1, columnIndex[STEP_NUMBER]));
                     spriteColorByIndex.Add(particleConstantsManager.GetColorByType(particleNameLowerCase));
                 }
                 else
@@ -395,8 +395,8 @@ public class EventManager : MonoBehaviour
 
             // The row's volume and detector are stored on the measurement at the start of the
             // step, before moving on to the post-point. Names not in Awake's tables give -1.
-            theMeasurement.volumeIndex = GetStringIndex(columnIndex[7] + 1, columnIndex[8], ref indexByVolume);
-            theMeasurement.detectorIndex = GetStringIndex(columnIndex[8] + 1, columnIndex[9], ref indexByDetector);
+            theMeasurement.volumeIndex = GetStringIndex(columnIndex[VOLUME_NAME] + 1, columnIndex[DETECTOR_NAME], ref indexByVolume);
+            theMeasurement.detectorIndex = GetStringIndex(columnIndex[DETECTOR_NAME] + 1, columnIndex[MATERIAL_NAME], ref indexByDetector);
 
             // A particle with k steps fills k + 1 consecutive measurements: one pre-point from its
             // step-1 row, then one post-point per row. Each post-point is the start of the next
@@ -1235,8 +1235,7 @@ public class EventManager : MonoBehaviour
     ParticleComparer particleComparer;
 
     /// <summary>
-    /// Column positions in each row. ParseEvent uses literal numbers for the first ten columns, so
-    /// those must change together with these constants.
+    /// Column positions in each row.
     /// </summary>
     const int TRACKID = 0;
     const int PARENT_TRACKID = 1;
