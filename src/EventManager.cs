@@ -301,8 +301,7 @@ public class EventManager : MonoBehaviour
                 // must be reset here.
                 theParticleData.trailIndex = -1;
 
-                int trackID = GetInt(columnIndex[TRACKID] + 1, columnIndex[PARENT_TRACKID]);
-                theParticleData.trackID = trackID;
+                theParticleData.trackID = GetInt(columnIndex[TRACKID] + 1, columnIndex[PARENT_TRACKID]);
                 theParticleData.parentTrackID = GetInt(columnIndex[PARENT_TRACKID] + 1, columnIndex[PARTICLETYPE]);
 
                 // load intial measurement
@@ -502,8 +501,7 @@ public class EventManager : MonoBehaviour
 
         for (int t = 1; t < nParticlesInUse; t++)
         {
-            ParticleData p = particles[t];
-            int currTypeIndex = p.particleTypeIndex;
+            int currTypeIndex = particles[t].particleTypeIndex;
             if (currTypeIndex != prevTypeIndex)
                 particleFirstIndexByType.Add(currTypeIndex, t);
             prevTypeIndex = currTypeIndex;
@@ -1020,7 +1018,7 @@ public class EventManager : MonoBehaviour
             }
             // An exponent of zero, or a bare 'e', leaves the mantissa unchanged.
             if (iExp != 0)
-                result *= Mathf.Pow((float)10, iExp * exp_sgn);
+                result *= Mathf.Pow(10.0f, iExp * exp_sgn);
         }
 
         return isNegative ? -result : result;
